@@ -99,6 +99,18 @@ public class AlarmComparerTests
     }
 
     [Fact]
+    public void DeepModes_RepeatedCategoryHashesAsOneSoEqualAlarmsCollapse()
+    {
+        var a1 = new TestAlarm { Categories = ["a", "a"] };
+        var a2 = new TestAlarm { Categories = ["a"] };
+        var deep = AlarmComparer.DeepIgnoringVersion;
+
+        Assert.True(deep.Equals(a1, a2));
+        Assert.Equal(deep.GetHashCode(a1), deep.GetHashCode(a2));
+        Assert.Single(new HashSet<IAlarm>(new[] { a1, a2 }, deep));
+    }
+
+    [Fact]
     public void Nulls_AreEqualOnlyToNullAndCannotBeHashed()
     {
         foreach (var mode in Modes)

@@ -263,9 +263,9 @@ public sealed class AlarmComparer : IEqualityComparer<IAlarm>
         if (a.Categories is {Count: > 0} cats)
         {
             // Nulls are dropped and the rest are sorted ordinally, so list order does not change
-            // the hash. Duplicates are still hashed one by one, while CategoriesEqual compares
-            // sets. So ["a","a"] and ["a"] are equal but can hash differently.
-            foreach (var c in cats.Where(s => s != null).Select(s => s).OrderBy(s => s, StringComparer.Ordinal))
+            // the hash. Each distinct category is hashed once, as CategoriesEqual compares sets, so
+            // ["a","a"] and ["a"] hash alike.
+            foreach (var c in cats.Where(s => s != null).Distinct(StringComparer.Ordinal).OrderBy(s => s, StringComparer.Ordinal))
                 hc.Add(c, StringComparer.Ordinal);
         }
         else
