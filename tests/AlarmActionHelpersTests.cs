@@ -18,6 +18,12 @@ public class AlarmActionHelpersTests
         [Bcl.Display(Name = "")]
         BclEmptyName,
 
+        [Bcl.Display(ShortName = "Short")]
+        BclShortName,
+
+        [Bcl.Display(Name = "Full", ShortName = "Short")]
+        BclNameAndShortName,
+
         Plain,
     }
 
@@ -25,6 +31,8 @@ public class AlarmActionHelpersTests
     [InlineData(Sample.OwnAndBcl, "Own")]
     [InlineData(Sample.BclName, "Bcl name")]
     [InlineData(Sample.BclEmptyName, "BclEmptyName")]
+    [InlineData(Sample.BclShortName, "Short")]
+    [InlineData(Sample.BclNameAndShortName, "Full")]
     [InlineData(Sample.Plain, "Plain")]
     [InlineData((Sample)42, "")]
     [InlineData(AlarmAction.SNOOZE_FIVE_MIN, "5 Minutes")]

@@ -49,9 +49,8 @@ public static class AlarmActionHelpers
 
         // Fall back to the BCL attribute; prefer Name over ShortName.
         var bclDisplay = field.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>();
-        // Only Name is read from the BCL attribute, and an empty Name falls through to the enum
-        // name.
-        var bclName = bclDisplay?.Name;
+        // An empty Name falls through to ShortName, and with both empty to the enum name.
+        var bclName = string.IsNullOrEmpty(bclDisplay?.Name) ? bclDisplay?.ShortName : bclDisplay.Name;
         if (!string.IsNullOrEmpty(bclName))
         {
             return bclName;
