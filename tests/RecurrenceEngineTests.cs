@@ -54,6 +54,18 @@ public class RecurrenceEngineTests
         Assert.Equal([At("2026-01-05T09:00:00-05:00"), At("2026-01-06T09:00:00-05:00"), At("2026-01-20T12:00:00-05:00")], occurrences);
     }
 
+    [Fact]
+    public void GetOccurrences_KeepsRangeStartAndLeavesOutRangeEnd()
+    {
+        var rangeEnd = SeriesStart.AddDays(3);
+
+        var fromRule = _engine.GetOccurrences(new RecurrenceSpec { RRule = "FREQ=DAILY" }, SeriesStart, Zone, SeriesStart, rangeEnd);
+        var fromRDates = _engine.GetOccurrences(new RecurrenceSpec { RDates = [SeriesStart, rangeEnd] }, SeriesStart, Zone, SeriesStart, rangeEnd);
+
+        Assert.Equal("2026-01-05,2026-01-06,2026-01-07", Days(fromRule));
+        Assert.Equal([SeriesStart], fromRDates);
+    }
+
     [Theory]
     [InlineData("FREQ=DAILY", "2026-01-06T09:00:00-05:00", "2026-01-07T09:00:00-05:00")]
     [InlineData("FREQ=DAILY", "2027-01-05T09:00:00-05:00", "2027-01-06T09:00:00-05:00")]

@@ -102,8 +102,8 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
                     break;
                 }
 
-                // Stop scanning forward past rangeEnd.
-                if (candidate > rangeEnd)
+                // Stop scanning forward at rangeEnd, which is exclusive.
+                if (candidate >= rangeEnd)
                 {
                     break;
                 }
@@ -124,7 +124,7 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
         // ---- Merge RDATE ----
         foreach (var d in spec.RDates)
         {
-            if (d >= rangeStart && d <= rangeEnd && !IsExcluded(d, spec.ExDates))
+            if (d >= rangeStart && d < rangeEnd && !IsExcluded(d, spec.ExDates))
             {
                 // RDATEs bypass COUNT and UNTIL; only the window and EXDATE filter them.
                 results.Add(d);
