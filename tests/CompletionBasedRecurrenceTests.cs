@@ -20,7 +20,7 @@ public class CompletionBasedRecurrenceTests
     }
 
     [Fact]
-    public void GetNextFromCompletion_BusinessDaysOnly_MovesPastWeekendAndHolidayKeepingTheTime()
+    public void GetNextFromCompletion_BusinessDaysOnly_MovesPastWeekendAndHolidayKeepingTheTimeOrGivesNullWithNoBusinessDay()
     {
         var friday = At("2026-01-16T23:30:00+01:00");
 
@@ -28,22 +28,20 @@ public class CompletionBasedRecurrenceTests
         Assert.Equal(At("2026-01-20T23:30:00+01:00"), CompletionBasedRecurrence.GetNextFromCompletion(
             friday, "FREQ=DAILY", businessDaysOnly: true, new HashSet<DateOnly> { new(2026, 1, 19) }));
         Assert.Equal(At("2026-01-17T23:30:00+01:00"), CompletionBasedRecurrence.GetNextFromCompletion(friday, "FREQ=DAILY"));
+
+        var everyDay = Enumerable.Range(0, 800).Select(i => new DateOnly(2026, 1, 1).AddDays(i)).ToHashSet();
+        Assert.Null(CompletionBasedRecurrence.GetNextFromCompletion(friday, "FREQ=DAILY", businessDaysOnly: true, everyDay));
     }
 
     [Theory]
-    [InlineData("", "2026-01-14T18:30:00+01:00", false)]
-    [InlineData("FREQ=HOURLY", "2026-01-14T18:30:00+01:00", false)]
-    [InlineData("FREQ=DAILY;INTERVAL=0", "2026-01-14T18:30:00+01:00", false)]
-    [InlineData("INTERVAL=2", "2026-01-14T18:30:00+01:00", false)]
-    [InlineData("FREQ=DAILY", "0001-01-01T00:00:00+00:00", false)]
-    [InlineData("FREQ=YEARLY", "9999-12-30T00:00:00+00:00", false)]
-    [InlineData("FREQ=DAILY", "2026-01-14T18:30:00+01:00", true)]
-    public void GetNextFromCompletion_ReturnsNullForNoRuleNoCompletionOrOverflow(string rrule, string completedAt, bool businessDaysOnlyWithEveryDayAHoliday)
+    [InlineData("", "2026-01-14T18:30:00+01:00")]
+    [InlineData("FREQ=HOURLY", "2026-01-14T18:30:00+01:00")]
+    [InlineData("FREQ=DAILY;INTERVAL=0", "2026-01-14T18:30:00+01:00")]
+    [InlineData("INTERVAL=2", "2026-01-14T18:30:00+01:00")]
+    [InlineData("FREQ=DAILY", "0001-01-01T00:00:00+00:00")]
+    [InlineData("FREQ=YEARLY", "9999-12-30T00:00:00+00:00")]
+    public void GetNextFromCompletion_ReturnsNullForNoRuleNoCompletionOrOverflow(string rrule, string completedAt)
     {
-        var everyDay = businessDaysOnlyWithEveryDayAHoliday
-            ? Enumerable.Range(0, 800).Select(i => new DateOnly(2026, 1, 1).AddDays(i)).ToHashSet()
-            : null;
-
-        Assert.Null(CompletionBasedRecurrence.GetNextFromCompletion(At(completedAt), rrule, everyDay is not null, everyDay));
+        Assert.Null(CompletionBasedRecurrence.GetNextFromCompletion(At(completedAt), rrule));
     }
 }
