@@ -99,7 +99,7 @@ public class AlarmComparerTests
     }
 
     [Fact]
-    public void DeepModes_RepeatedCategoryHashesAsOneSoEqualAlarmsCollapse()
+    public void DeepModes_RepeatedOrNullCategoriesHashAsTheSetSoEqualAlarmsCollapse()
     {
         var a1 = new TestAlarm { Categories = ["a", "a"] };
         var a2 = new TestAlarm { Categories = ["a"] };
@@ -108,6 +108,11 @@ public class AlarmComparerTests
         Assert.True(deep.Equals(a1, a2));
         Assert.Equal(deep.GetHashCode(a1), deep.GetHashCode(a2));
         Assert.Single(new HashSet<IAlarm>(new[] { a1, a2 }, deep));
+
+        var onlyNulls = new TestAlarm { Categories = [null!] };
+        var empty = new TestAlarm { Categories = [] };
+        Assert.True(deep.Equals(onlyNulls, empty));
+        Assert.Equal(deep.GetHashCode(onlyNulls), deep.GetHashCode(empty));
     }
 
     [Fact]

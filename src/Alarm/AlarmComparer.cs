@@ -260,7 +260,7 @@ public sealed class AlarmComparer : IEqualityComparer<IAlarm>
         hc.Add(a.IsAudible);
 
         // Categories (sorted ordinal)
-        if (a.Categories is {Count: > 0} cats)
+        if (a.Categories is {Count: > 0} cats && cats.Any(s => s != null))
         {
             // Nulls are dropped and the rest are sorted ordinally, so list order does not change
             // the hash. Each distinct category is hashed once, as CategoriesEqual compares sets, so
@@ -270,8 +270,8 @@ public sealed class AlarmComparer : IEqualityComparer<IAlarm>
         }
         else
         {
-            // An empty list and a null list hash the same. CategoriesEqual still treats null and
-            // empty as unequal, which a hash collision permits.
+            // An empty list, a list of nulls only and a null list hash the same. CategoriesEqual
+            // still treats null and empty as unequal, which a hash collision permits.
             hc.Add(0);
         }
 
