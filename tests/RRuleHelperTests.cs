@@ -9,9 +9,10 @@ public class RRuleHelperTests
     [InlineData("FREQ=WEEKLY;INTERVAL=2", 0, 14)]
     [InlineData("RRULE:FREQ=MONTHLY", 1, 0)]
     [InlineData("freq=yearly;interval=3", 36, 0)]
-    public void GetNextDueDate_FromALongPastStart_CatchesUpToTheFirstOccurrenceAfterNow(string rrule, int months, int days)
+    [InlineData("FREQ=MONTHLY", 1, 0, "2001-01-31T07:30:00+02:00")]
+    public void GetNextDueDate_FromALongPastStart_CatchesUpToTheFirstOccurrenceAfterNow(string rrule, int months, int days, string startText = "2001-03-10T07:30:00+02:00")
     {
-        var start = new DateTimeOffset(2001, 3, 10, 7, 30, 0, TimeSpan.FromHours(2));
+        var start = DateTimeOffset.Parse(startText);
         var now = DateTimeOffset.UtcNow;
 
         var next = RRuleHelper.GetNextDueDate(rrule, start);

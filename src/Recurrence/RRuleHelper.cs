@@ -74,11 +74,12 @@ public static class RRuleHelper
         if (candidate.Value <= now)
         {
             // Jumps close to now in one step, so a long-past start date does not need thousands of
-            // loop iterations.
+            // loop iterations. Each candidate is counted from the start date, so a day clamped in a
+            // short month does not carry into later months.
             long whole = WholeIntervalsBetween(rule.Freq, rule.Interval, candidate.Value, now);
             if (whole > 0)
             {
-                DateTimeOffset? jumped = Advance(rule.Freq, candidate.Value, whole * rule.Interval);
+                DateTimeOffset? jumped = Advance(rule.Freq, startDate, (index + whole) * rule.Interval);
                 if (!jumped.HasValue)
                 {
                     return null;
@@ -93,7 +94,7 @@ public static class RRuleHelper
             const int safety = 64;
             for (int i = 0; i < safety && candidate.Value <= now; i++)
             {
-                DateTimeOffset? next = Advance(rule.Freq, candidate.Value, rule.Interval);
+                DateTimeOffset? next = Advance(rule.Freq, startDate, (index + 1) * rule.Interval);
                 if (!next.HasValue)
                 {
                     return null;
