@@ -28,6 +28,7 @@ public class RecurrenceEngineTests
     [InlineData("FREQ=DAILY;COUNT=3", "2026-01-06", "2026-01-31", "2026-01-06,2026-01-07")]
     [InlineData("FREQ=DAILY", "2027-01-05", "2027-01-07", "2027-01-05,2027-01-06")]
     [InlineData("FREQ=HOURLY", "2026-01-01", "2026-01-31", "")]
+    [InlineData("FREQ=WEEKLY;BYDAY=SA,SU;INTERVAL=2", "2026-01-05", "2026-02-01", "2026-01-10,2026-01-11,2026-01-24,2026-01-25")]
     public void GetOccurrences_ExpandsTheRuleWithinTheWindow(string rrule, string from, string to, string expected)
     {
         var occurrences = _engine.GetOccurrences(

@@ -484,10 +484,11 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
             var next = current.AddDays(i);
             if (byDay.Contains(next.DayOfWeek))
             {
-                // Check whether we have exceeded the week boundary.
+                // Check whether we have exceeded the week boundary; weeks start on
+                // Monday, RFC 5545's default WKST, so Sunday ends a week.
                 // If the weekday distance would land in a later week the interval
                 // constraint says to skip; for INTERVAL = 1 this never triggers.
-                if (next.DayOfWeek <= current.DayOfWeek && weekInterval > 1)
+                if (((int)next.DayOfWeek + 6) % 7 <= ((int)current.DayOfWeek + 6) % 7 && weekInterval > 1)
                 {
                     // Wrap forward by (weekInterval - 1) more weeks.
                     next = next.AddDays(7 * (weekInterval - 1));
