@@ -29,10 +29,11 @@ public class RecurrenceEngineTests
     [InlineData("FREQ=DAILY", "2027-01-05", "2027-01-07", "2027-01-05,2027-01-06")]
     [InlineData("FREQ=HOURLY", "2026-01-01", "2026-01-31", "")]
     [InlineData("FREQ=WEEKLY;BYDAY=SA,SU;INTERVAL=2", "2026-01-05", "2026-02-01", "2026-01-10,2026-01-11,2026-01-24,2026-01-25")]
-    public void GetOccurrences_ExpandsTheRuleWithinTheWindow(string rrule, string from, string to, string expected)
+    [InlineData("FREQ=MONTHLY", "2026-01-01", "2026-06-01", "2026-01-31,2026-02-28,2026-03-31,2026-04-30,2026-05-31", "2026-01-31T09:00:00-05:00")]
+    public void GetOccurrences_ExpandsTheRuleWithinTheWindow(string rrule, string from, string to, string expected, string? start = null)
     {
         var occurrences = _engine.GetOccurrences(
-            new RecurrenceSpec { RRule = rrule }, SeriesStart, Zone,
+            new RecurrenceSpec { RRule = rrule }, start is null ? SeriesStart : At(start), Zone,
             new DateTimeOffset(DateTime.Parse(from), Est), new DateTimeOffset(DateTime.Parse(to), Est));
 
         Assert.Equal(expected, Days(occurrences));

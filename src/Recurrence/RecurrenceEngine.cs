@@ -116,7 +116,7 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
 
                 // EXDATE-excluded and out-of-window candidates still advance the index, so they
                 // count toward COUNT.
-                candidate = AdvanceByRule(candidate, rule, tz);
+                candidate = AdvanceByRule(candidate, rule, tz, seriesStart.Day);
                 occurrenceIndex++;
             }
         }
@@ -183,7 +183,7 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
                 return candidate;
             }
 
-            candidate = AdvanceByRule(candidate, rule, tz);
+            candidate = AdvanceByRule(candidate, rule, tz, seriesStart.Day);
             occurrenceIndex++;
         }
 
@@ -429,12 +429,14 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
     /// <summary>
     /// Advances the candidate time by one recurrence step using exact day/week/month
     /// arithmetic on the DateTimeOffset timeline so the interval is honoured
-    /// without rounding through midnight.
+    /// without rounding through midnight. <paramref name="seriesDay"/> is the
+    /// series start's day of month, which MONTHLY and YEARLY steps return to.
     /// </summary>
     private static DateTimeOffset AdvanceByRule(
         DateTimeOffset current,
         RRuleParts rule,
-        TimeZoneInfo tz
+        TimeZoneInfo tz,
+        int seriesDay
     )
     {
         var n = rule.Interval;
@@ -455,12 +457,13 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
             ),
             Frequency.Weekly => current.AddDays(7 * n),
 
-            // MONTHLY: preserve the day-of-month; clamp to the month's last
-            // day when the target month is shorter (e.g. Jan 31 + 1 -> Feb 28).
-            Frequency.Monthly => AddMonthsPreservingTime(current, n),
+            // MONTHLY: keep the series' day-of-month; clamp to the month's last
+            // day when the target month is shorter (e.g. Jan 31 + 1 -> Feb 28,
+            // then Mar 31).
+            Frequency.Monthly => AddMonthsPreservingTime(current, n, seriesDay),
 
             // YEARLY: same clamped month stride as MONTHLY, 12 months per step.
-            Frequency.Yearly => AddMonthsPreservingTime(current, 12 * n),
+            Frequency.Yearly => AddMonthsPreservingTime(current, 12 * n, seriesDay),
 
             _ => current.AddDays(n),
         };
@@ -503,26 +506,27 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
     }
 
     /// <summary>
-    /// Adds <paramref name="months"/> calendar months, keeping the day within
-    /// the target month's day count and preserving the offset.
+    /// Adds <paramref name="months"/> calendar months and moves to day
+    /// <paramref name="day"/>, kept within the target month's day count,
+    /// preserving the offset.
     /// </summary>
-    private static DateTimeOffset AddMonthsPreservingTime(DateTimeOffset dt, int months)
+    private static DateTimeOffset AddMonthsPreservingTime(DateTimeOffset dt, int months, int day)
     {
         var result = dt.DateTime.AddMonths(months);
 
-        // If the target month has fewer days than the current day, clamp.
+        // Return to the series' day, clamped if the target month has fewer days.
         var lastDayOfMonth = DateTime.DaysInMonth(result.Year, result.Month);
-        if (result.Day > lastDayOfMonth)
+        if (result.Day != Math.Min(day, lastDayOfMonth))
         {
             result = new DateTime(
                 result.Year,
                 result.Month,
-                lastDayOfMonth,
+                Math.Min(day, lastDayOfMonth),
                 result.Hour,
                 result.Minute,
                 result.Second,
                 result.Millisecond
-            );
+            ).AddTicks(result.Ticks % TimeSpan.TicksPerMillisecond);
         }
 
         return new DateTimeOffset(result, dt.Offset);
