@@ -28,6 +28,7 @@ public class RecurrenceEngineTests
     [InlineData("FREQ=DAILY;COUNT=3", "2026-01-06", "2026-01-31", "2026-01-06,2026-01-07")]
     [InlineData("FREQ=DAILY", "2027-01-05", "2027-01-07", "2027-01-05,2027-01-06")]
     [InlineData("FREQ=HOURLY", "2026-01-01", "2026-01-31", "")]
+    [InlineData("FREQ=DAILY;BYDAY=MO,FR;COUNT=3", "2026-01-09", "2026-01-31", "2026-01-09,2026-01-12")]
     [InlineData("FREQ=WEEKLY;BYDAY=SA,SU;INTERVAL=2", "2026-01-05", "2026-02-01", "2026-01-10,2026-01-11,2026-01-24,2026-01-25")]
     [InlineData("FREQ=MONTHLY", "2026-01-01", "2026-06-01", "2026-01-31,2026-02-28,2026-03-31,2026-04-30,2026-05-31", "2026-01-31T09:00:00-05:00")]
     public void GetOccurrences_ExpandsTheRuleWithinTheWindow(string rrule, string from, string to, string expected, string? start = null)
@@ -73,6 +74,7 @@ public class RecurrenceEngineTests
     [InlineData("FREQ=DAILY", "2027-01-05T09:00:00-05:00", "2027-01-06T09:00:00-05:00")]
     [InlineData("FREQ=MONTHLY", "2026-01-31T00:00:00-05:00", "2026-02-05T09:00:00-05:00")]
     [InlineData("FREQ=WEEKLY;BYDAY=FR", "2026-01-01T00:00:00-05:00", "2026-01-09T09:00:00-05:00")]
+    [InlineData("FREQ=DAILY;BYDAY=MO,FR", "2026-01-05T09:00:00-05:00", "2026-01-09T09:00:00-05:00")]
     [InlineData("FREQ=DAILY;COUNT=2", "2026-01-06T09:00:00-05:00", null)]
     [InlineData("FREQ=DAILY;UNTIL=20260106T235959Z", "2026-01-06T09:00:00-05:00", null)]
     [InlineData("FREQ=HOURLY", "2026-01-01T00:00:00-05:00", null)]

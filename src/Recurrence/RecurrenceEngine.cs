@@ -108,16 +108,17 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
                     break;
                 }
 
-                // Include if within window and not EXDATE.
-                if (candidate >= rangeStart && !IsExcluded(candidate, spec.ExDates))
+                // Include if on a BYDAY weekday, within window and not EXDATE.
+                var onByDay = rule.ByDay.Count == 0 || rule.ByDay.Contains(candidate.DayOfWeek);
+                if (onByDay && candidate >= rangeStart && !IsExcluded(candidate, spec.ExDates))
                 {
                     results.Add(candidate);
                 }
 
                 // EXDATE-excluded and out-of-window candidates still advance the index, so they
-                // count toward COUNT.
+                // count toward COUNT; candidates off the BYDAY weekdays are no occurrences.
                 candidate = AdvanceByRule(candidate, rule, tz, seriesStart.Day);
-                occurrenceIndex++;
+                occurrenceIndex += onByDay ? 1 : 0;
             }
         }
 
@@ -178,13 +179,14 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
             }
 
             // The comparison is strict, so an occurrence exactly at `after` is skipped.
-            if (candidate > after && !IsExcluded(candidate, spec.ExDates))
+            var onByDay = rule.ByDay.Count == 0 || rule.ByDay.Contains(candidate.DayOfWeek);
+            if (onByDay && candidate > after && !IsExcluded(candidate, spec.ExDates))
             {
                 return candidate;
             }
 
             candidate = AdvanceByRule(candidate, rule, tz, seriesStart.Day);
-            occurrenceIndex++;
+            occurrenceIndex += onByDay ? 1 : 0;
         }
 
         return null;
@@ -232,15 +234,15 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
 
     /// <summary>
     /// Duration of one recurrence period when that period is independent of
-    /// where in the month/year it falls — a plain <c>INTERVAL</c> of days, or
-    /// of unfiltered weeks — else <c>null</c>. BYDAY makes a "week" irregular
+    /// where in the month/year it falls — a plain <c>INTERVAL</c> of unfiltered
+    /// days or weeks — else <c>null</c>. BYDAY makes a "week" irregular
     /// (Mon→Wed jumps again), and MONTHLY/YEARLY stride in calendar months;
     /// both keep the stepwise path.
     /// </summary>
     private static TimeSpan? FixedStride(RRuleParts rule) =>
         rule.Frequency switch
         {
-            Frequency.Daily when rule.Interval <= 365000 => TimeSpan.FromDays(rule.Interval),
+            Frequency.Daily when rule.ByDay.Count == 0 && rule.Interval <= 365000 => TimeSpan.FromDays(rule.Interval),
             Frequency.Weekly when rule.ByDay.Count == 0 && rule.Interval <= 52142 =>
                 TimeSpan.FromDays(7 * rule.Interval), // 7 * 52142 ≈ 365000 days, as for DAILY
             _ => null,
