@@ -516,20 +516,10 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
     {
         var result = dt.DateTime.AddMonths(months);
 
-        // Return to the series' day, clamped if the target month has fewer days.
+        // Return to the series' day, clamped if the target month has fewer days. Moving by whole
+        // days keeps the time of day.
         var lastDayOfMonth = DateTime.DaysInMonth(result.Year, result.Month);
-        if (result.Day != Math.Min(day, lastDayOfMonth))
-        {
-            result = new DateTime(
-                result.Year,
-                result.Month,
-                Math.Min(day, lastDayOfMonth),
-                result.Hour,
-                result.Minute,
-                result.Second,
-                result.Millisecond
-            ).AddTicks(result.Ticks % TimeSpan.TicksPerMillisecond);
-        }
+        result = result.AddDays(Math.Min(day, lastDayOfMonth) - result.Day);
 
         return new DateTimeOffset(result, dt.Offset);
     }
