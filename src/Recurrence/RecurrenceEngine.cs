@@ -109,7 +109,7 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
                 }
 
                 // Include if on a BYDAY weekday, within window and not EXDATE.
-                var onByDay = rule.ByDay.Count == 0 || rule.ByDay.Contains(candidate.DayOfWeek);
+                var onByDay = rule.IsOnByDay(candidate.DayOfWeek);
                 if (onByDay && candidate >= rangeStart && !IsExcluded(candidate, spec.ExDates))
                 {
                     results.Add(candidate);
@@ -179,7 +179,7 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
             }
 
             // The comparison is strict, so an occurrence exactly at `after` is skipped.
-            var onByDay = rule.ByDay.Count == 0 || rule.ByDay.Contains(candidate.DayOfWeek);
+            var onByDay = rule.IsOnByDay(candidate.DayOfWeek);
             if (onByDay && candidate > after && !IsExcluded(candidate, spec.ExDates))
             {
                 return candidate;
@@ -311,6 +311,9 @@ public sealed class RecurrenceEngine : IRecurrenceEngine
 
         /// <summary>Days of the week from BYDAY. Empty means no filter.</summary>
         public List<DayOfWeek> ByDay { get; set; } = [];
+
+        /// <summary>Whether <paramref name="day"/> passes the BYDAY filter.</summary>
+        public bool IsOnByDay(DayOfWeek day) => ByDay.Count == 0 || ByDay.Contains(day);
 
         public int? Count { get; set; }
         public DateTimeOffset? Until { get; set; }
