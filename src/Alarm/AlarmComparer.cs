@@ -294,8 +294,7 @@ public sealed class AlarmComparer : IEqualityComparer<IAlarm>
 
         // Duration makes the difference absolute, so the order of the two arguments does not
         // matter.
-        var diff = (a - b).Duration(); // TimeSpan.Duration()
-        return diff <= eps;
+        return (a - b).Duration() <= eps;
     }
 
     private static bool NullableNearlyEqualUtc(DateTimeOffset? a, DateTimeOffset? b, TimeSpan eps)
