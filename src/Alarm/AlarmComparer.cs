@@ -397,9 +397,7 @@ internal sealed class CustomPropertiesComparer : IEqualityComparer<IDictionary<s
         if (x is null || y is null) return false;
 
         // Canonical: ordered by key (StringComparer.Ordinal) then serialized to JSON.
-        var sx = SerializeStable(x);
-        var sy = SerializeStable(y);
-        return sx == sy;
+        return SerializeStable(x) == SerializeStable(y);
     }
 
     public int GetHashCode(IDictionary<string, object>? obj) =>
