@@ -293,15 +293,13 @@ public static class RRuleHelper
     {
         try
         {
-            DateTimeOffset result = freq switch
+            return freq switch
             {
                 Daily => from.AddDays(units),
                 Weekly => from.AddDays(units * 7d),
                 Monthly => from.AddMonths(checked((int)units)),
                 _ => from.AddYears(checked((int)units)),
             };
-
-            return result;
         }
         catch (ArgumentOutOfRangeException)
         {
