@@ -90,7 +90,7 @@ public interface IAlarm
     DateTimeOffset NextFireAt { get; set; }
 
     /// <summary>
-    /// <para>Gets or sets the recurrence HashSets for this alarm.</para>
+    /// <para>Gets or sets the recurrence specification for this alarm.</para>
     /// </summary>
     RecurrenceSpec? Recurrence { get; set; }
 
